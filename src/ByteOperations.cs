@@ -28,7 +28,7 @@ namespace ModbusController
         public static sbyte UInt16ToSByte (ushort value)
         {
             var bits = Convert.ToString(value, 2);
-            if (value > sbyte.MaxValue) { bits = bits.Substring(8); }
+            if (value > sbyte.MaxValue) { bits = bits.Substring(bits.Length - 8); }
             return Convert.ToSByte(bits, 2);
         }
 
