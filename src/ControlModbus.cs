@@ -10,7 +10,7 @@ namespace ModbusController
     /// Modbus RTU master over one serial port; opens and closes the port and maps library errors to
     /// this library's exceptions.
     /// </summary>
-    public class ControlModbus
+    public class ControlModbus : IModbusDriver
     {
         /// <summary>
         /// Tracked separately from the port so every call can reject use before Connect() with a
@@ -44,6 +44,8 @@ namespace ModbusController
             _serialPort = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
             _modbusSerialMaster = ModbusSerialMaster.CreateRtu(_serialPort);
             _connectionStatus = ConnectionStatus.Disconnected;
+            HoldingRegister = new HoldingRegister(this);
+            InputRegister = new InputRegister(this);
 
             // Defaults: 1000 ms read and write timeout, 5 retries, 250 ms between retries.
             TimeOut = 1000;
@@ -535,6 +537,16 @@ namespace ModbusController
                 }
             }
         }
+
+        /// <summary>
+        /// Typed view that reads holding registers; its writes go to holding registers.
+        /// </summary>
+        public Register HoldingRegister { get; private set; }
+
+        /// <summary>
+        /// Typed view that reads input registers; its writes go to holding registers.
+        /// </summary>
+        public Register InputRegister { get; private set; }
 
         public bool IsConnected
         {
