@@ -64,6 +64,8 @@ namespace ModbusController.Tests
                 Assert.Equal(-5, holding.ReadSByte(SlaveAddress, 0));
                 holding.WriteUInt16(SlaveAddress, 0, 65535);
                 Assert.Equal(65535, holding.ReadUInt16(SlaveAddress, 0));
+                holding.WriteUInt16(SlaveAddress, 0, 0x01FE);
+                Assert.Equal(-2, holding.ReadSByte(SlaveAddress, 0));
                 holding.WriteInt16(SlaveAddress, 0, -2);
                 Assert.Equal(-2, holding.ReadInt16(SlaveAddress, 0));
                 holding.WriteInt32(SlaveAddress, 0, -70000);
