@@ -6,8 +6,8 @@ namespace ModbusController
     /// </summary>
     internal class HoldingRegister : Register
     {
-        internal HoldingRegister(ControlModbus nModbus)
-            : base(nModbus)
+        internal HoldingRegister(ControlModbus controlModbus)
+            : base(controlModbus)
         {
         }
 
@@ -16,12 +16,12 @@ namespace ModbusController
         /// </summary>
         public override byte ReadByte(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadByte_HoldingRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadByte_HoldingRegisters(slaveAddress, registerAddress);
         }
 
         public override short ReadInt16(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadInt16_HoldingRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadInt16_HoldingRegisters(slaveAddress, registerAddress);
         }
 
         /// <summary>
@@ -29,17 +29,17 @@ namespace ModbusController
         /// </summary>
         public override int ReadInt32(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadInt32_HoldingRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadInt32_HoldingRegisters(slaveAddress, registerAddress);
         }
 
         public override sbyte ReadSByte(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadSByte_HoldingRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadSByte_HoldingRegisters(slaveAddress, registerAddress);
         }
 
         public override ushort ReadUInt16(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadUInt16_HoldingRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadUInt16_HoldingRegisters(slaveAddress, registerAddress);
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace ModbusController
         /// </summary>
         public override uint ReadUInt32(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadUInt32_HoldingRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadUInt32_HoldingRegisters(slaveAddress, registerAddress);
         }
     }
 }

@@ -6,8 +6,8 @@ namespace ModbusController
     /// </summary>
     internal class InputRegister : Register
     {
-        internal InputRegister(ControlModbus nModbus)
-            : base(nModbus)
+        internal InputRegister(ControlModbus controlModbus)
+            : base(controlModbus)
         {
         }
 
@@ -16,12 +16,12 @@ namespace ModbusController
         /// </summary>
         public override byte ReadByte(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadByte_InputRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadByte_InputRegisters(slaveAddress, registerAddress);
         }
 
         public override short ReadInt16(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadInt16_InputRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadInt16_InputRegisters(slaveAddress, registerAddress);
         }
 
         /// <summary>
@@ -29,17 +29,17 @@ namespace ModbusController
         /// </summary>
         public override int ReadInt32(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadInt32_InputRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadInt32_InputRegisters(slaveAddress, registerAddress);
         }
 
         public override sbyte ReadSByte(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadSByte_InputRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadSByte_InputRegisters(slaveAddress, registerAddress);
         }
 
         public override ushort ReadUInt16(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadUInt16_InputRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadUInt16_InputRegisters(slaveAddress, registerAddress);
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace ModbusController
         /// </summary>
         public override uint ReadUInt32(byte slaveAddress, ushort registerAddress)
         {
-            return NModbus.ReadUInt32_InputRegisters(slaveAddress, registerAddress);
+            return ControlModbus.ReadUInt32_InputRegisters(slaveAddress, registerAddress);
         }
     }
 }

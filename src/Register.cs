@@ -10,14 +10,14 @@ namespace ModbusController
         /// Every read and write is forwarded here, so the connection check and exception mapping of
         /// ControlModbus apply to all of them.
         /// </summary>
-        internal ControlModbus NModbus;
+        internal ControlModbus ControlModbus;
 
         /// <summary>
         /// Internal so only this assembly can bind a register view to a ControlModbus.
         /// </summary>
-        internal Register(ControlModbus nModbus)
+        internal Register(ControlModbus controlModbus)
         {
-            NModbus = nModbus;
+            ControlModbus = controlModbus;
         }
 
         public abstract byte   ReadByte    (byte slaveAddress, ushort registerAddress);
@@ -31,11 +31,11 @@ namespace ModbusController
         /// Writes are shared by both subclasses and are not overridden by InputRegister, so writing
         /// through it still issues a holding-register write.
         /// </summary>
-        public virtual void    WriteByte   (byte slaveAddress, ushort registerAddress, byte   value) { NModbus.WriteByte   (slaveAddress, registerAddress, value); }
-        public virtual void    WriteInt16  (byte slaveAddress, ushort registerAddress, short  value) { NModbus.WriteInt16  (slaveAddress, registerAddress, value); }
-        public virtual void    WriteInt32  (byte slaveAddress, ushort registerAddress, int    value) { NModbus.WriteInt32  (slaveAddress, registerAddress, value); }
-        public virtual void    WriteSByte  (byte slaveAddress, ushort registerAddress, sbyte  value) { NModbus.WriteSByte  (slaveAddress, registerAddress, value); }
-        public virtual void    WriteUInt16 (byte slaveAddress, ushort registerAddress, ushort value) { NModbus.WriteUInt16 (slaveAddress, registerAddress, value); }
-        public virtual void    WriteUInt32 (byte slaveAddress, ushort registerAddress, uint   value) { NModbus.WriteUInt32 (slaveAddress, registerAddress, value); }
+        public virtual void    WriteByte   (byte slaveAddress, ushort registerAddress, byte   value) { ControlModbus.WriteByte   (slaveAddress, registerAddress, value); }
+        public virtual void    WriteInt16  (byte slaveAddress, ushort registerAddress, short  value) { ControlModbus.WriteInt16  (slaveAddress, registerAddress, value); }
+        public virtual void    WriteInt32  (byte slaveAddress, ushort registerAddress, int    value) { ControlModbus.WriteInt32  (slaveAddress, registerAddress, value); }
+        public virtual void    WriteSByte  (byte slaveAddress, ushort registerAddress, sbyte  value) { ControlModbus.WriteSByte  (slaveAddress, registerAddress, value); }
+        public virtual void    WriteUInt16 (byte slaveAddress, ushort registerAddress, ushort value) { ControlModbus.WriteUInt16 (slaveAddress, registerAddress, value); }
+        public virtual void    WriteUInt32 (byte slaveAddress, ushort registerAddress, uint   value) { ControlModbus.WriteUInt32 (slaveAddress, registerAddress, value); }
     }
 }
