@@ -414,7 +414,7 @@ namespace ModbusController
             TestConnection();
             try
             {
-                _modbusSerialMaster.WriteSingleRegister(slaveAddress, registerAddress, (ushort) value);
+                _modbusSerialMaster.WriteSingleRegister(slaveAddress, registerAddress, value);
             }
             catch (TimeoutException)
             {
